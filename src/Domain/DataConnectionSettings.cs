@@ -1,0 +1,7 @@
+namespace GALBENO.Signup.Core.Domain
+{
+    public class DataConnectionSettings
+    {
+        public string DbProfile { get; set; }
+    }
+}
