@@ -67,7 +67,8 @@ namespace GALBENO.Signup.Core.Services
                         }
                     }
                 }
-                __TOKEN_CACHE.TryRemove(key, out retVal);
+                __TOKEN_CACHE.TryRemove(key, out _);
+                retVal = null;
             }          
            
             return retVal;
