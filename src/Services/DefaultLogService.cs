@@ -18,7 +18,7 @@ namespace GALBENO.Signup.Core.Services
         {
             var message = new LogMessage()
             {
-                Assembly = request.Method?.GetType().GetTypeInfo()?.Assembly?.ToString(),
+                Assembly = request.Method?.DeclaringType.GetTypeInfo()?.Assembly?.ToString(),
                 BaseType = request.Method?.DeclaringType.GetTypeInfo().BaseType.Name,
                 Comment = request.Comment ?? string.Empty,
                 Description = request.Exception?.Message ?? request.Comment ?? string.Empty,
@@ -30,7 +30,7 @@ namespace GALBENO.Signup.Core.Services
                 IsComObject = request.Method?.DeclaringType.GetTypeInfo().IsCOMObject ?? false,
                 Level = request.Exception != null ? "Error" : "Info",
                 MethodAttributes = request.Method?.Attributes.ToString() ?? string.Empty,
-                MethodParameters = request.Method?.GetParameters().ToString() ?? string.Empty,
+                MethodParameters = string.Join<ParameterInfo>(", ", request.Method?.GetParameters() ?? new ParameterInfo[0]),
                 Namespace = request.Method?.DeclaringType.Namespace ?? string.Empty,
                 ObjectPath = string.Empty, 
                 Path = request.Path ?? string.Empty,
