@@ -147,7 +147,7 @@ namespace GALBENO.Signup.Core.Services
 
                 foreach (var claim in jts.Claims)
                 {
-                    retVal.Claims.Add(claim.Type, claim.Value);
+                    retVal.Claims[claim.Type] = retVal.Claims.TryGetValue(claim.Type, out string values) ? $"{values},{claim.Value}" : claim.Value;
                 }
 
                 return retVal;
