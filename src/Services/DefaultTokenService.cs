@@ -49,7 +49,6 @@ namespace GALBENO.Signup.Core.Services
 
         private APIClientResponse<TokenCreateRs> GetCachedToken(string key, SignupTokenCreateRq request)
         {
-            int.TryParse(request.UserId, out int userId);
             APIClientResponse<TokenCreateRs> retVal = null;
 
             if(__TOKEN_CACHE.ContainsKey(key))
