@@ -43,8 +43,7 @@ namespace GALBENO.Signup.Core.Repositories
                                         .AddSqlParam("@level", System.Data.DbType.String, 25, message.Level ?? string.Empty);
 
                     await conn.OpenAsync();
-                    int numRows = await cmd.ExecuteNonQueryAsync();
-                    retVal = numRows;
+                    retVal = await cmd.ExecuteNonQueryAsync();
                 }
             }catch(Exception){}
             
