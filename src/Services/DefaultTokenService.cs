@@ -72,7 +72,7 @@ namespace GALBENO.Signup.Core.Services
            
             return retVal;
         }
-        public async Task<API.Identity.Client.NetCore.Domain.APIClientResponse<TokenCreateRs>> GetSignupToken(SignupTokenCreateRq request)
+        public async Task<APIClientResponse<TokenCreateRs>> GetSignupToken(SignupTokenCreateRq request)
         {
             int.TryParse(request.UserId, out int userId);
             string key = $"{request.GroupId}_{request.NationalId}_{request.UserType ?? string.Empty}_{userId}_{request.AdminId}";

@@ -7,7 +7,7 @@ namespace GALBENO.Signup.Core.Services
 {
     public interface ITokenService
     {
-        Task<GALBENO.API.Identity.Client.NetCore.Domain.APIClientResponse<TokenCreateRs>> GetSignupToken(SignupTokenCreateRq request);
+        Task<APIClientResponse<TokenCreateRs>> GetSignupToken(SignupTokenCreateRq request);
         JwtToken DecodeJwtToken(string jwt);
     }
 }
